@@ -48,7 +48,7 @@ namespace ISO11783_IL.config
             loPDDGroup.Parameters.Add(moISO11783PDDVersionParameter);
             
             Node.DatabaseChanged += new Node.DatabaseChangedHandler(OnDatabaseChanged);
-            HandleAllNodeSystemVariables(false);
+            HandleAllNodeSystemVariables(true);
             HandleIniFile(true);
         }
 
@@ -197,7 +197,7 @@ namespace ISO11783_IL.config
         {
             if ((!Path.IsPathRooted(oPath)) && (oPath != ""))
             {
-                return Application.ConfigurationPath + "\\" + oPath;
+                return Path.Combine(Application.ConfigurationPath, oPath);
             }
             return oPath;
         }
