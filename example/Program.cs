@@ -1,5 +1,4 @@
-// Does CANoe's part for ISO11783Configuration: dotnet run --project example -- <configuration folder>
-// Reads the commands below from standard input, one a line, and prints the system variables and files after each.
+// Does CANoe's part for ISO11783Configuration, with the commands that it reads from standard input.
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -51,7 +51,7 @@ namespace Vector.CANalyzer
 
     public class FileSynchronization : IFileSynchronization
     {
-        public readonly List<(string File, IFileSynchronization.EDirection Direction, object Owner)> Files = new List<(string File, IFileSynchronization.EDirection Direction, object Owner)>();
+        public readonly List<(string File, IFileSynchronization.EDirection Direction, object Owner)> Files = new();
 
 
         public void Register(string oFile, IFileSynchronization.EDirection eDirection, object oOwner)

@@ -22,17 +22,8 @@ namespace Vector.COMdbLib
     }
 
 
-    public class DatabaseNode : INode
+    public record DatabaseNode(string Name) : INode
     {
-        public DatabaseNode(string oName)
-        {
-            Name = oName;
-        }
-
-
-        public string Name { get; }
-
-
         public Attributes Attributes { get; } = new Attributes();
     }
 

@@ -21,16 +21,12 @@ namespace Vector.CANoe.NodeLayer.Configuration
 
     public class NodeLayer
     {
-        #region Constructors and destructors
         public NodeLayer(Application oParentApplication)
         {
             ParentApplication = oParentApplication;
-            Nodes = new ReadOnlyNodes(moNodes);
         }
-        #endregion
 
 
-        #region Public methods and operators
         public delegate void NodeAttachedDetachedHandler(NodeLayer oNodeLayer, ReadOnlyNodes oNodes, Node oNode);
 
 
@@ -43,28 +39,22 @@ namespace Vector.CANoe.NodeLayer.Configuration
         public void Attach(Node oNode)
         {
             moNodes.Add(oNode);
-            NodeAttached?.Invoke(this, Nodes, oNode);
+            NodeAttached?.Invoke(this, new ReadOnlyNodes(moNodes), oNode);
         }
 
 
         public void Detach(Node oNode)
         {
             moNodes.Remove(oNode);
-            NodeDetached?.Invoke(this, Nodes, oNode);
+            NodeDetached?.Invoke(this, new ReadOnlyNodes(moNodes), oNode);
         }
-        #endregion
 
 
-        #region Public fields
         public readonly Application ParentApplication;
-        public readonly ReadOnlyNodes Nodes;
         public readonly SystemVariableManager SystemVariableManager = new SystemVariableManager();
-        #endregion
 
 
-        #region Private properties and methods
         private readonly List<Node> moNodes = new List<Node>();
-        #endregion
     }
 
 
@@ -77,31 +67,19 @@ namespace Vector.CANoe.NodeLayer.Configuration
     }
 
 
-    public class Network
-    {
-        public Network(NodeLayer oParentNodeLayer)
-        {
-            ParentNodeLayer = oParentNodeLayer;
-        }
-
-
-        public readonly NodeLayer ParentNodeLayer;
-    }
+    public record Network(NodeLayer ParentNodeLayer);
 
 
     public class Node
     {
-        #region Constructors and destructors
         public Node(Network oParentNetwork, string oDisplayName, INode oDBNode)
         {
             ParentNetwork = oParentNetwork;
             DisplayName = oDisplayName;
             DBNode = oDBNode;
         }
-        #endregion
 
 
-        #region Public methods and operators
         public delegate void DatabaseChangedHandler(Node oNode, INode oDBNode);
 
 
@@ -142,38 +120,18 @@ namespace Vector.CANoe.NodeLayer.Configuration
             DBNode = oDBNode;
             DatabaseChanged?.Invoke(this, oDBNode);
         }
-        #endregion
 
 
-        #region Public fields
         public object Tag;
         public readonly string DisplayName;
         public readonly Network ParentNetwork;
         public readonly Dictionary<string, ParameterGroup> Groups = new Dictionary<string, ParameterGroup>();
-        #endregion
     }
 
 
     public class SystemVariableManager
     {
-        public class SystemVariableDefinition
-        {
-            public SystemVariableDefinition(string oName, bool bAllowReadAccess, object oInRangeMin, object oDefault, object oInRangeMax)
-            {
-                Name = oName;
-                AllowReadAccess = bAllowReadAccess;
-                InRangeMin = oInRangeMin;
-                Default = oDefault;
-                InRangeMax = oInRangeMax;
-            }
-
-
-            public readonly string Name;
-            public readonly bool AllowReadAccess;
-            public readonly object InRangeMin;
-            public readonly object Default;
-            public readonly object InRangeMax;
-        }
+        public record SystemVariableDefinition(string Name, bool AllowReadAccess, object InRangeMin, object Default, object InRangeMax);
 
 
         public readonly SortedDictionary<string, SystemVariableDefinition> Variables = new SortedDictionary<string, SystemVariableDefinition>(System.StringComparer.Ordinal);

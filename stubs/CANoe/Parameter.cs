@@ -21,15 +21,6 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
 
 
         public readonly string Name;
-
-
-        public event ValueChangedHandler ValueChanged;
-
-
-        protected void RaiseValueChanged(object oOldValue, object oNewValue)
-        {
-            ValueChanged?.Invoke(this, oOldValue, oNewValue);
-        }
     }
 
 
@@ -44,6 +35,9 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
         {
             moDefault = oDefault;
         }
+
+
+        public event ValueChangedHandler ValueChanged;
 
 
         public virtual T Default
@@ -65,7 +59,7 @@ namespace Vector.CANoe.NodeLayer.Configuration.Parameter
             {
                 T loOldValue = Value;
                 moValue = value;
-                RaiseValueChanged(loOldValue, value);
+                ValueChanged?.Invoke(this, loOldValue, value);
             }
         }
     }
