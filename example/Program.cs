@@ -25,15 +25,15 @@ namespace Example
             while ((lLine = Console.ReadLine()) != null)
             {
                 string[] laWords = lLine.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-                if ((laWords.Length >= 3) && (laWords[0] == "attach"))
+                if ((laWords.Length >= 3) && (laWords[0] == "attach") && !loNodes.ContainsKey(laWords[1]))
                 {
                     loNodes[laWords[1]] = new Node(loNetwork, laWords[1], NewDatabaseNode(laWords));
                     loNodeLayer.Attach(loNodes[laWords[1]]);
                 }
-                else if ((laWords.Length == 4) && (laWords[0] == "set") && loNodes.ContainsKey(laWords[1]) && (laWords[2].Split('.').Length == 2))
+                else if ((laWords.Length == 4) && (laWords[0] == "set") && loNodes.ContainsKey(laWords[1]) && (laWords[2].Split('.') is [string lGroup, string lName])
+                    && (loNodes[laWords[1]].Groups.GetValueOrDefault(lGroup)?.Parameters.Find(oParameter => oParameter.Name == lName) is Parameter loParameter)
+                    && ((loParameter is StringParameter) || Enum.TryParse(((EnumParameter) loParameter).Default.GetType(), laWords[3], out object _)))
                 {
-                    string[] laNames = laWords[2].Split('.');
-                    Parameter loParameter = loNodes[laWords[1]].Groups[laNames[0]].Parameters.Find(oParameter => oParameter.Name == laNames[1]);
                     if (loParameter is EnumParameter loEnumParameter)
                     {
                         loEnumParameter.Value = (Enum) Enum.Parse(loEnumParameter.Default.GetType(), laWords[3]);
