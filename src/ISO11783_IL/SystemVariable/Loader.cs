@@ -14,7 +14,7 @@ namespace ISO11783_IL.SystemVariable
     static class Loader
     {
         #region Public fields
-        public const string SystemVariableNameSeperator = "::";
+        public const string SystemVariableNameSeparator = "::";
         #endregion
 
 
@@ -89,7 +89,7 @@ namespace ISO11783_IL.SystemVariable
                     if (loValue.Name != null)
                     {
                         loDefinitionList.Add(new SystemVariableManager.SystemVariableDefinition(
-                            oSystemVariableNamespacePreFix + SystemVariableNameSeperator + loValue.Name + "_" + ReadNumber(loObject, 0, 2),
+                            oSystemVariableNamespacePreFix + SystemVariableNameSeparator + loValue.Name + "_" + ReadNumber(loObject, 0, 2),
                             false, // AllowReadAccess
                             loValue.InRangeMin,
                             loValue.Default,
@@ -121,7 +121,7 @@ namespace ISO11783_IL.SystemVariable
                             if (loObject != null)
                             {
                                 loDefinitionList.Add(new SystemVariableManager.SystemVariableDefinition(
-                                    oSystemVariableNamespacePreFix + SystemVariableNameSeperator + "Element" + (string) loElement.Attribute("E") + "_DDI" + (string) loObject.Attribute("B"),
+                                    oSystemVariableNamespacePreFix + SystemVariableNameSeparator + "Element" + (string) loElement.Attribute("E") + "_DDI" + (string) loObject.Attribute("B"),
                                     false, // AllowReadAccess
                                     null, // InRangeMin
                                     (loObject.Name == "DPT") ? int.Parse((string) loObject.Attribute("C")) : 0, // Default

@@ -132,7 +132,7 @@ namespace ISO11783_IL.config
                 Node.DBNode.Attributes.GetNumberValue("NmStationAddress", ref lValue);
                 Node.SystemVariableManager.DefineVariable(
                     new SystemVariableManager.SystemVariableDefinition(
-                        Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeperator + "ILAddress",
+                        Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "ILAddress",
                         false, // AllowReadAccess
                         null, // InRangeMin
                         (int) lValue, // Default
@@ -140,7 +140,7 @@ namespace ISO11783_IL.config
 
                 Node.SystemVariableManager.DefineVariable(
                     new SystemVariableManager.SystemVariableDefinition(
-                        Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeperator + "ILEnable",
+                        Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "ILEnable",
                         false, // AllowReadAccess
                         null, // InRangeMin
                         1, // Default
@@ -148,7 +148,7 @@ namespace ISO11783_IL.config
 
                 Node.SystemVariableManager.DefineVariable(
                     new SystemVariableManager.SystemVariableDefinition(
-                        Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeperator + "ILState",
+                        Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "ILState",
                         false, // AllowReadAccess
                         null, // InRangeMin
                         EILState.UnknownState, // Default
@@ -172,7 +172,7 @@ namespace ISO11783_IL.config
                     ref moIOPVersion,
                     HandleAbsoluteRelativePath(moISO11783IOPFileNameParameter.Value),
                     moISO11783IOPVersionParameter.Value,
-                    Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeperator + "OP",
+                    Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "OP",
                     SystemVariable.Loader.RetrieveIOPSystemVariableDefinitionList, bForceNewSystemVaribales);
             }
         }
@@ -187,7 +187,7 @@ namespace ISO11783_IL.config
                     ref moPDDVersion,
                     HandleAbsoluteRelativePath(moISO11783PDDFileNameParameter.Value),
                     moISO11783PDDVersionParameter.Value,
-                    Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeperator + "PDD",
+                    Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "PDD",
                     SystemVariable.Loader.RetrievePDDSystemVariableDefinitionList, bForceNewSystemVaribales);
             }
         }
