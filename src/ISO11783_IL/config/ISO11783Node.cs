@@ -123,7 +123,7 @@ namespace ISO11783_IL.config
         }
 
 
-        private void HandleAllNodeSystemVariables(bool bForceNewSystemVaribales)
+        private void HandleAllNodeSystemVariables(bool bForceNewSystemVariables)
         {
             Node.SystemVariableManager.StartDefinitionBatch();
             if (Node.DBNode != null)
@@ -155,15 +155,15 @@ namespace ISO11783_IL.config
                         null)); // InRangeMax
             }
 
-            HandleIOPSystemVariables(bForceNewSystemVaribales);
-            HandlePDDSystemVariables(bForceNewSystemVaribales);
+            HandleIOPSystemVariables(bForceNewSystemVariables);
+            HandlePDDSystemVariables(bForceNewSystemVariables);
 
             Node.SystemVariableManager.StopDefinitionBatch();
         }
 
         
 
-        private void HandleIOPSystemVariables(bool bForceNewSystemVaribales)
+        private void HandleIOPSystemVariables(bool bForceNewSystemVariables)
         {
             if (Node.DBNode != null)
             {
@@ -173,12 +173,12 @@ namespace ISO11783_IL.config
                     HandleAbsoluteRelativePath(moISO11783IOPFileNameParameter.Value),
                     moISO11783IOPVersionParameter.Value,
                     Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "OP",
-                    SystemVariable.Loader.RetrieveIOPSystemVariableDefinitionList, bForceNewSystemVaribales);
+                    SystemVariable.Loader.RetrieveIOPSystemVariableDefinitionList, bForceNewSystemVariables);
             }
         }
 
         
-        private void HandlePDDSystemVariables(bool bForceNewSystemVaribales)
+        private void HandlePDDSystemVariables(bool bForceNewSystemVariables)
         {
             if (Node.DBNode != null)
             {
@@ -188,7 +188,7 @@ namespace ISO11783_IL.config
                     HandleAbsoluteRelativePath(moISO11783PDDFileNameParameter.Value),
                     moISO11783PDDVersionParameter.Value,
                     Node.DBNodeName + SystemVariable.Loader.SystemVariableNameSeparator + "PDD",
-                    SystemVariable.Loader.RetrievePDDSystemVariableDefinitionList, bForceNewSystemVaribales);
+                    SystemVariable.Loader.RetrievePDDSystemVariableDefinitionList, bForceNewSystemVariables);
             }
         }
         
@@ -209,10 +209,10 @@ namespace ISO11783_IL.config
         private void DefineOrRedefineSystemVariables(
             ref string oFilePathMember, ref ISO11783.EVersion oVersionMember, 
             string oNewFilePath, ISO11783.EVersion oNewVersion, string oSystemVariableNamespace, 
-            RetrieveSystemVariableDefinitionList oRetrieveSystemVariableDefinitionList, bool bForceNewSystemVaribales)
+            RetrieveSystemVariableDefinitionList oRetrieveSystemVariableDefinitionList, bool bForceNewSystemVariables)
         {
             Node.SystemVariableManager.StartDefinitionBatch();
-            if ((oFilePathMember != oNewFilePath) || (oVersionMember != oNewVersion) || (bForceNewSystemVaribales))
+            if ((oFilePathMember != oNewFilePath) || (oVersionMember != oNewVersion) || (bForceNewSystemVariables))
             {
                 UnregisterIOPorPDDFile(oFilePathMember);
                 oFilePathMember = oNewFilePath;
