@@ -223,9 +223,9 @@ namespace ISO11783_IL.config
                 {
                     if (File.Exists(oFilePathMember))
                     {
-                        foreach (SystemVariableManager.SystemVariableDefinition oSystemVariableDefinition in oRetrieveSystemVariableDefinitionList(Application.WriteWindow, oFilePathMember, oVersionMember, oSystemVariableNamespace, Node.DisplayName))
+                        foreach (SystemVariableManager.SystemVariableDefinition loSystemVariableDefinition in oRetrieveSystemVariableDefinitionList(Application.WriteWindow, oFilePathMember, oVersionMember, oSystemVariableNamespace, Node.DisplayName))
                         {
-                            Node.SystemVariableManager.DefineVariable(oSystemVariableDefinition);
+                            Node.SystemVariableManager.DefineVariable(loSystemVariableDefinition);
                         }
                     }
                     else
