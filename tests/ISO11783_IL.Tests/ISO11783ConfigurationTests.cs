@@ -38,7 +38,7 @@ namespace ISO11783_IL.Tests
         #endregion
 
 
-        #region Tests of the jobs
+        #region Tests of the configuration
         [Fact]
         public void AttachingANodeAddsTheGroupsAndTheILVariables()
         {
